@@ -16,7 +16,9 @@ namespace ELROVAN.Azure.Blob.Api.Tests
 
         private string _folder = Directory.CreateTempSubdirectory().FullName;
 
-        private int Run(out string output, params string[] args)
+        private string _output;
+
+        private int RunCommandLine(params string[] args)
         {
             var writer = new StringWriter();
             var console = Console.Out;
@@ -28,7 +30,7 @@ namespace ELROVAN.Azure.Blob.Api.Tests
             finally
             {
                 Console.SetOut(console);
-                output = writer.ToString();
+                _output = writer.ToString();
             }
         }
 
@@ -36,7 +38,7 @@ namespace ELROVAN.Azure.Blob.Api.Tests
         {
             var args = new List<string> { action, fileName, "container", _container, "storageName", "devstoreaccount1" };
             args.AddRange(more);
-            return Run(out _, args.ToArray());
+            return RunCommandLine(args.ToArray());
         }
 
         private string LocalFile(string name, string text)
@@ -52,8 +54,8 @@ namespace ELROVAN.Azure.Blob.Api.Tests
         [InlineData("download", "a.txt", "container", "box", "storageName", "devstoreaccount1")]
         public void InvalidCommandLineReturns103(params string[] args)
         {
-            Assert.Equal(BlobCommandLine.EXIT_CODE_INVALID_COMMANDLINE, Run(out var output, args));
-            Assert.Contains("Invalid command line", output);
+            Assert.Equal(BlobCommandLine.EXIT_CODE_INVALID_COMMANDLINE, RunCommandLine(args));
+            Assert.Contains("Invalid command line", _output);
         }
 
         [Fact]
@@ -68,9 +70,9 @@ namespace ELROVAN.Azure.Blob.Api.Tests
             Assert.Equal(0, Run("upload", LocalFile("a.txt", "a")));
             Assert.Equal(0, Run("upload", LocalFile("b.txt", "b")));
 
-            Assert.Equal(0, Run(out var output, "dir", "x", "container", _container, "storageName", "devstoreaccount1"));
-            Assert.Contains("a.txt", output);
-            Assert.Contains("b.txt", output);
+            Assert.Equal(0, Run("dir", "x"));
+            Assert.Contains("a.txt", _output);
+            Assert.Contains("b.txt", _output);
         }
 
         [Fact]
@@ -95,9 +97,8 @@ namespace ELROVAN.Azure.Blob.Api.Tests
         [Fact]
         public void UploadOfMissingLocalFileReturns101()
         {
-            var args = new[] { "upload", Path.Combine(_folder, "none.txt"), "container", _container, "storageName", "devstoreaccount1" };
-            Assert.Equal(BlobCommandLine.EXIT_CODE_FILENAME_NOT_FOUND, Run(out var output, args));
-            Assert.Contains("Local file not found", output);
+            Assert.Equal(BlobCommandLine.EXIT_CODE_FILENAME_NOT_FOUND, Run("upload", Path.Combine(_folder, "none.txt")));
+            Assert.Contains("Local file not found", _output);
         }
 
         [Fact]
