@@ -166,7 +166,7 @@ namespace ELROVAN.Azure.Blob.Api
             var files = new BlobManager(Get("storageName"), Get("storageKey"), Get("Container")).Dir();
             foreach (var file in files)
             {
-                Write(file);
+                Write("{0}", file);
             }
 
             return EXIT_CODE_OK;

@@ -69,10 +69,12 @@ namespace ELROVAN.Azure.Blob.Api.Tests
         {
             Assert.Equal(0, Run("upload", LocalFile("a.txt", "a")));
             Assert.Equal(0, Run("upload", LocalFile("b.txt", "b")));
+            Assert.Equal(0, Run("upload", LocalFile("c{1}.txt", "c")));
 
             Assert.Equal(0, Run("dir", "x"));
             Assert.Contains("a.txt", _output);
             Assert.Contains("b.txt", _output);
+            Assert.Contains("c{1}.txt", _output);
         }
 
         [Fact]
